@@ -1,0 +1,44 @@
+/*
+ * Tests for ServiceCollectionExtensions.
+ */
+using EPiServer.Social.ActivityStreams.Core;
+using EPiServer.Social.Common;
+using EPiServer.Social.Framework;
+using Microsoft.Extensions.DependencyInjection;
+using System.Collections.Concurrent;
+using Xunit;
+
+public class ServiceCollectionExtensionsTests : ISocialLogger
+{
+    private readonly BlockingCollection<string> messages = new();
+
+    void ISocialLogger.Information(string message) => messages.Add(message);
+
+    [Fact]
+    public void AddSocialFrameworkChainsEachAddCall()
+    {
+        var services = new ServiceCollection();
+        Assert.Same(services, services.AddSocialFramework());
+        Assert.Equal(7, services.Count);
+    }
+
+    [Fact]
+    public void InitializeActivityStreamsLogsEachStepThenHandlesActivities()
+    {
+        var provider = new ServiceCollection().AddSingleton<ISocialLogger>(this).AddSocialFramework().BuildServiceProvider();
+        provider.InitializeActivityStreams();
+        provider.GetRequiredService<IActivityQueue>().Enqueue("posted");
+        foreach (var expected in new[] { "Initialized activity streams service queue", "Registered the default activity handler.", "Activity: posted" })
+        {
+            messages.TryTake(out var message, 5000);
+            Assert.Equal(expected, message);
+        }
+    }
+
+    [Fact]
+    public void InitializeActivityStreamsWithoutLoggerThrows()
+    {
+        var provider = new ServiceCollection().BuildServiceProvider();
+        Assert.Throws<System.InvalidOperationException>(provider.InitializeActivityStreams);
+    }
+}
