@@ -94,7 +94,7 @@ namespace EPiServer.Social.ActivityStreams
             {
                 dispatcher.Dispatch(activity);
             }
-        }, cancellationToken);
+        });
     }
 
     public class DefaultActivityHandler(Common.ISocialLogger logger) : IActivityHandler<object>

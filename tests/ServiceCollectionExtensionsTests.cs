@@ -17,9 +17,10 @@ public class ServiceCollectionExtensionsTests : ISocialLogger
     [Fact]
     public void AddSocialFrameworkChainsEachAddCall()
     {
-        var services = new ServiceCollection();
+        var services = new ServiceCollection().AddSingleton<ISocialLogger>(this);
         Assert.Same(services, services.AddSocialFramework());
-        Assert.Equal(7, services.Count);
+        Assert.Equal(8, services.Count);
+        Assert.All(services, service => services.BuildServiceProvider().GetRequiredService(service.ServiceType));
     }
 
     [Fact]
@@ -38,7 +39,6 @@ public class ServiceCollectionExtensionsTests : ISocialLogger
     [Fact]
     public void InitializeActivityStreamsWithoutLoggerThrows()
     {
-        var provider = new ServiceCollection().BuildServiceProvider();
-        Assert.Throws<System.InvalidOperationException>(provider.InitializeActivityStreams);
+        Assert.Throws<System.InvalidOperationException>(new ServiceCollection().BuildServiceProvider().InitializeActivityStreams);
     }
 }
