@@ -1,5 +1,5 @@
 /*
- * Stand-in for the social packages that the library calls.
+ * Stand-in for the social packages.
  */
 using EPiServer.Social.ActivityStreams;
 using EPiServer.Social.ActivityStreams.Core;

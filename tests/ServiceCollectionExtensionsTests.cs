@@ -20,7 +20,8 @@ public class ServiceCollectionExtensionsTests : ISocialLogger
         var services = new ServiceCollection().AddSingleton<ISocialLogger>(this);
         Assert.Same(services, services.AddSocialFramework());
         Assert.Equal(8, services.Count);
-        Assert.All(services, service => services.BuildServiceProvider().GetRequiredService(service.ServiceType));
+        var provider = services.BuildServiceProvider();
+        Assert.All(services, service => provider.GetRequiredService(service.ServiceType));
     }
 
     [Fact]
